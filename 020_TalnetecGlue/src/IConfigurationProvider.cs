@@ -1,0 +1,7 @@
+namespace Talnetec.Glue
+{
+    public interface IConfigurationProvider
+    {
+        void SetConfiguration();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talnetec.Glue.Logging {
+	public class WroteEventArgs {
+		public string wrote;
+		public WroteEventArgs(string output) {
+			wrote = output;
+		}
+	}
+}
