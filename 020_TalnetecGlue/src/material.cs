@@ -2,6 +2,7 @@ using System;
 using Tao.OpenGl;
 
 namespace Talnetec.Glue {
+    [Serializable]
     public sealed class Material {
         public string Name;
         [NonSerialized]

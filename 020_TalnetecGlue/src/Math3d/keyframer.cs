@@ -10,7 +10,8 @@ namespace Talnetec.Glue.Math3d {
 			Pos_y, Pos_z, 
 			Rotation_x, Rotation_y, Rotation_z, Rotation_w, 
 			Look_x, Look_y, Look_z, 
-			Scale_x, Scale_y, Scale_z, Roll
+			Scale_x, Scale_y, Scale_z, Roll,
+			POSITION = Pos_x, LOOKAT = Look_x
 		};
 
 		public string Method;
