@@ -262,6 +262,7 @@ namespace Talnetec.Effects
 			Gl.glDisable(Gl.GL_TEXTURE_GEN_T);
 	
 			Gl.glPopMatrix(); 
+			Shader.UnBind();
 
 			return null;
 		}

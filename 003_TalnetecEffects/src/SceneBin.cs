@@ -15,12 +15,12 @@ namespace Talnetec.Effects
     public class SceneBin : Effect   
     {
         [Parameter(Description = "filename of the serialized scene file to load")]
-        private string filename;
+        public string filename;
         [Parameter(Description = "filename of the serialized scene file to load")]
-        private string camera;
+        public string camera;
 
         [Parameter(Description = "interne tijdseenheid")]
-        private float timer;
+        public float timer;
 
         private Scene mesh3d;
         private DateTime start;
@@ -33,7 +33,7 @@ namespace Talnetec.Effects
         {
             string serialId = filename;
             System.Diagnostics.Debug.WriteLine("bin serialised filename "+serialId);
-            mesh3d = Manager<Scene>.Get(serialId);
+            mesh3d = Manager<Scene>.ContainsKey(serialId) ? Manager<Scene>.Get(serialId) : null;
         
             if (mesh3d == null)
             {
