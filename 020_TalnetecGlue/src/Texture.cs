@@ -76,7 +76,7 @@ namespace Talnetec.Glue
 		{
 			if(Active)
 			{
-				if (Gl.glIsTexture(Id) != 1)
+				if (!Gl.glIsTexture(Id))
 				{
 					console.WriteLine("id " +Id + " is not a texture");
 				}
@@ -178,7 +178,7 @@ namespace Talnetec.Glue
 				console.WriteLine(Sdl.SDL_GetError());
 				throw new Exception("error loading image :" + filename);
 			}
-			Sdl.SDL_Surface surface = (Sdl.SDL_Surface)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(Sdl.SDL_Surface));
+			SdlSurface surface = (SdlSurface)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(SdlSurface));
 			console.WriteLine("H = " + surface.h);
 			int channelOrder = 0;
 
@@ -232,6 +232,20 @@ namespace Talnetec.Glue
 			System.Runtime.InteropServices.Marshal.FreeHGlobal(newpixels);
 			
 			Sdl.SDL_FreeSurface(ptr);
+		}
+
+		/// <summary>
+		/// The head of SDL 1.2's SDL_Surface in its native layout. Tao's Sdl.SDL_Surface packs it
+		/// by 4 bytes, so on 64-bit machines it reads format, w, h and pixels from wrong offsets.
+		/// </summary>
+		private struct SdlSurface
+		{
+			public uint flags;
+			public IntPtr format;
+			public int w;
+			public int h;
+			public ushort pitch;
+			public IntPtr pixels;
 		}
 
 		public void Load(string filename)

@@ -68,7 +68,7 @@ namespace Talnetec.Main
 
 		private static void die(Object sender, KeyBoard.KeyEventArgs e){
 			switch(e.Key){
-				case  Sdl.SDLK_ESCAPE:
+				case  (char)Sdl.SDLK_ESCAPE:
 					System.Environment.Exit(666);
 					break;
 				default:

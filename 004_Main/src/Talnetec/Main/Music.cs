@@ -77,6 +77,8 @@ namespace Talnetec.Main
 
 			SdlMixer.Mix_HaltMusic();
 			SdlMixer.Mix_FreeMusic(musicPtr);
+			// ends SDL's audio thread, which mono otherwise waits for at exit once the hook ran on it
+			SdlMixer.Mix_CloseAudio();
 		}
 	}
 }
