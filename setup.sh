@@ -8,5 +8,5 @@ DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends \
 	mono-runtime mono-devel \
 	libtaoframework-opengl-cil-dev libtaoframework-sdl-cil-dev \
 	libsdl1.2debian libsdl-image1.2 libsdl-mixer1.2 \
-	xvfb xauth libgl1-mesa-dri \
+	xvfb xauth xdotool libgl1-mesa-dri \
 	sox libsox-fmt-base

@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using Talnetec.Glue;
+using Talnetec.Glue.Mesh;
+using Talnetec.Main;
+using Xunit;
+
+namespace Talnetec.Tests {
+	/// <summary>
+	/// The scene effects on tests/data/scene.xml: a quad that moves from x = -15 (left of the
+	/// picture's middle) to x = 15 (right of it) as the timer runs, seen through camera "Side".
+	/// </summary>
+	[Collection("gl")]
+	public class SceneTests {
+		private const int Left = 175, Right = 465, Middle = 240;
+		private readonly GlContext gl;
+
+		public SceneTests(GlContext gl) {
+			this.gl = gl;
+		}
+
+		/// <summary>
+		/// The scene as name.xml and name.xml.gz; the scene effects register a scene under its
+		/// file name too, so each test takes a name of its own.
+		/// </summary>
+		private static string sceneDirectory(string name) {
+			string directory = GlContext.NewDirectory();
+			string scene = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "scene.xml");
+			File.Copy(scene, directory + name + ".xml");
+			using (FileStream file = File.Create(directory + name + ".xml.gz"))
+			using (GZipStream gz = new GZipStream(file, CompressionMode.Compress))
+			using (FileStream source = File.OpenRead(scene))
+				source.CopyTo(gz);
+			return directory;
+		}
+
+		private static string sceneScript(string type, string parameters) {
+			return "<script><effects><effect type=\"" + type + "\" name=\"scene\" start=\"0\" stop=\"10\">" + parameters + "</effect></effects></script>";
+		}
+
+		private static string parameter(string name, string value) {
+			return "<parameter name=\"" + name + "\" type=\"System.String\" value=\"" + value + "\" />";
+		}
+
+		private static void assertMovesLeftToRight(Effect scene) {
+			GlContext.DrawAt(scene, 0);
+			Assert.False(GlContext.IsBlack(GlContext.Pixel(Left, Middle)));
+			Assert.True(GlContext.IsBlack(GlContext.Pixel(Right, Middle)));
+			GlContext.DrawAt(scene, 1);
+			Assert.True(GlContext.IsBlack(GlContext.Pixel(Left, Middle)));
+			Assert.False(GlContext.IsBlack(GlContext.Pixel(Right, Middle)));
+		}
+
+		[Theory]
+		[InlineData("xml", ".xml")]
+		[InlineData("xml", ".xml.gz")]
+		[InlineData("SceneEffect", ".xml")]
+		[InlineData("SceneEffect", ".xml.gz")]
+		public void SceneDrawsThroughItsCameraAndMovesWithTheTimer(string type, string extension) {
+			gl.Run(() => {
+				string file = type + "-scene" + extension;
+				string directory = sceneDirectory(type + "-scene");
+				// the texture and the .gz scene are read through these prefixes, the .xml scene is not
+				TextureManager.DirectoryPrefix = "";
+				Configuration.DataDir = "";
+				EffectManager effects = GlContext.LoadScript(directory, sceneScript(type,
+					parameter("filename", file) + parameter("rootDirectory", directory) + parameter("camera", "Side")));
+				assertMovesLeftToRight(effects.Effects[0]);
+			});
+		}
+
+		[Fact]
+		public void UnknownCameraStopsTheDrawNamingIt() {
+			gl.Run(() => {
+				string directory = sceneDirectory("front");
+				TextureManager.DirectoryPrefix = "";
+				EffectManager effects = GlContext.LoadScript(directory, sceneScript("SceneEffect",
+					parameter("filename", "front.xml") + parameter("rootDirectory", directory) + parameter("camera", "Front")));
+				Exception e = Assert.ThrowsAny<Exception>(() => GlContext.DrawAt(effects.Effects[0], 0));
+				Assert.Contains("Front", e.Message);
+			});
+		}
+
+		[Fact]
+		public void SceneBinDrawsASceneSerializedToAFile() {
+			gl.Run(() => {
+				string directory = sceneDirectory("scene");
+				TextureManager.DirectoryPrefix = "";
+				// SaxLoader as the effects folder holds it; the scene is written before any data is dropped
+				Assembly talnetec = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetName().Name == "Talnetec");
+				Type loaderType = talnetec.GetType("Talnetec.Mesh.Loader.SaxLoader");
+				object loader = Activator.CreateInstance(loaderType);
+				loaderType.GetField("DataDir").SetValue(loader, directory);
+				Scene scene = (Scene)loaderType.GetMethod("Load").Invoke(loader, new object[] { "scene.xml" });
+				using (FileStream file = File.Create(directory + "scene.bin"))
+					new BinaryFormatter().Serialize(file, scene);
+
+				EffectManager effects = GlContext.LoadScript(directory, sceneScript("SceneBin",
+					parameter("filename", directory + "scene.bin") + parameter("camera", "Side")));
+				assertMovesLeftToRight(effects.Effects[0]);
+			});
+		}
+	}
+}

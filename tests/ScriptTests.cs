@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using Talnetec.Glue;
+using Talnetec.Main;
+using Xunit;
+
+namespace Talnetec.Tests {
+	/// <summary>Scripts loaded and drawn the way KickStart and EffectManager do it.</summary>
+	[Collection("gl")]
+	public class ScriptTests {
+		private readonly GlContext gl;
+
+		public ScriptTests(GlContext gl) {
+			this.gl = gl;
+		}
+
+		[Fact]
+		public void EffectDrawnIntoARenderTargetIsSeenThroughALaterEffect() {
+			gl.Run(() => {
+				string directory = GlContext.NewDirectory();
+				Configuration.DataDir = directory;
+				File.WriteAllText(directory + "included.xml",
+					"<script><effects><effect type=\"Layer\" name=\"target on screen\" start=\"0\" stop=\"10\">" +
+					"<parameter name=\"texture\" type=\"texture\" value=\"rt-target\" />" +
+					"<parameter name=\"width\" type=\"function\" value=\"0.5\" />" +
+					"</effect></effects></script>");
+				EffectManager effects = GlContext.LoadScript(directory,
+					"<script><textures>" +
+					"<texture name=\"rt-checker\"><filename>checker.ppm</filename><clamp /></texture>" +
+					"<texture name=\"rt-target\"><size width=\"64\" height=\"64\" /></texture>" +
+					"</textures><effects><effect type=\"Layer\" name=\"into target\" start=\"0\" stop=\"10\">" +
+					"<rendertarget texture=\"rt-target\" />" +
+					"<parameter name=\"texture\" type=\"texture\" value=\"rt-checker\" />" +
+					"</effect></effects><include><filename>included.xml</filename></include></script>");
+
+				effects.Draw(TimeSpan.FromSeconds(1));
+
+				// the checker's orange and blue, not the white of a texture that holds no picture
+				byte[] middle = GlContext.Pixel(320, 240);
+				Assert.True(Math.Abs(middle[0] - middle[2]) > 20, "middle " + string.Join(",", middle));
+				Assert.True(GlContext.IsBlack(GlContext.Pixel(20, 240)));
+			});
+		}
+
+		[Fact]
+		public void FunctionParameterReadingAnEventChannelFollowsIt() {
+			gl.Run(() => {
+				string directory = GlContext.NewDirectory();
+				Configuration.DataDir = directory;
+				EffectManager effects = GlContext.LoadScript(directory,
+					"<script><textures><texture name=\"channel-checker\"><filename>checker.ppm</filename></texture></textures>" +
+					"<effects><effect type=\"Layer\" name=\"by channel\" start=\"0\" stop=\"10\">" +
+					"<parameter name=\"texture\" type=\"texture\" value=\"channel-checker\" />" +
+					"<parameter name=\"alpha\" type=\"function\" value=\"e(7)\" />" +
+					"</effect></effects></script>");
+
+				Parser.EventChannels[7] = 0f;
+				GlContext.DrawAt(effects.Effects[0], 0);
+				Assert.True(GlContext.IsBlack(GlContext.Pixel(320, 240)));
+				Parser.EventChannels[7] = 1f;
+				GlContext.DrawAt(effects.Effects[0], 0);
+				Assert.False(GlContext.IsBlack(GlContext.Pixel(320, 240)));
+			});
+		}
+
+		[Theory]
+		[InlineData("<effects><effect type=\"Layer\" name=\"bad\" start=\"0\" stop=\"1\"><parameter name=\"alpha\" type=\"function\" value=\"1+*2\" /></effect></effects>", "1+*2")]
+		[InlineData("<effects><effect type=\"Layer\" name=\"bad\" start=\"0\" stop=\"1\"><parameter name=\"alpha\" type=\"colour\" value=\"1\" /></effect></effects>", "unknown parameter type")]
+		[InlineData("<effects><effect type=\"Layer\" name=\"bad\" start=\"0\" stop=\"1\"><parameter name=\"colour\" type=\"function\" value=\"1\" /></effect></effects>", "colour")]
+		[InlineData("<shaders><shader name=\"broken shader\" vertex=\"data/parti.vert\" fragment=\"data/script.xml\" /></shaders>", "broken shader")]
+		public void ScriptThatDoesNotLoadStopsNamingWhy(string body, string named) {
+			gl.Run(() => {
+				string directory = GlContext.NewDirectory();
+				Configuration.DataDir = directory;
+				File.Copy(Path.Combine(GlContext.RunDir, "data", "parti.vert"), directory + "parti.vert");
+				Exception e = Assert.ThrowsAny<Exception>(() => GlContext.LoadScript(directory, "<script>" + body.Replace("data/", directory) + "</script>"));
+				Assert.Contains(named, e.Message);
+			});
+		}
+	}
+}
