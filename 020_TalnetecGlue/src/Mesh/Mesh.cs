@@ -23,12 +23,18 @@ namespace Talnetec.Glue.Mesh {
 		}
 
 		/// <summary>
-		/// Compiles the faces into a display list: each face with its material bound (diffuse on
-		/// unit 0, lightmap on unit 1) and each corner with its texture coordinates per channel.
+		/// Compiles the local axis and the faces into a display list: each face with its material
+		/// bound (diffuse on unit 0, lightmap on unit 1) and each corner with its texture
+		/// coordinates per channel.
 		/// </summary>
 		public void MakeDisplayList() {
 			displayList = Gl.glGenLists(1);
 			Gl.glNewList(displayList, Gl.GL_COMPILE);
+			float[] axis = new float[16];
+			for (int col = 0; col < 4; col++)
+				for (int row = 0; row < 4; row++)
+					axis[col * 4 + row] = LocalAxis[row, col];
+			Gl.glMultMatrixf(axis);
 			foreach (Face face in Faces) {
 				face.Material.Bind();
 				enableUnit(Gl.GL_TEXTURE1_ARB, face.Material.Lightmap != null);
@@ -57,7 +63,7 @@ namespace Talnetec.Glue.Mesh {
 
 		/// <summary>
 		/// Draws at time, the 0..1 fraction of the whole animation: its position, rotation and
-		/// scale, then the local axis.
+		/// scale, then the list (local axis and faces).
 		/// </summary>
 		public void Draw(float time) {
 			if (displayList == 0)
@@ -67,11 +73,6 @@ namespace Talnetec.Glue.Mesh {
 			new Quaternion(at(Keyframer.ChannelType.Rotation_x, time), at(Keyframer.ChannelType.Rotation_y, time),
 				at(Keyframer.ChannelType.Rotation_z, time), at(Keyframer.ChannelType.Rotation_w, time)).glMul();
 			Gl.glScalef(at(Keyframer.ChannelType.Scale_x, time), at(Keyframer.ChannelType.Scale_y, time), at(Keyframer.ChannelType.Scale_z, time));
-			float[] axis = new float[16];
-			for (int col = 0; col < 4; col++)
-				for (int row = 0; row < 4; row++)
-					axis[col * 4 + row] = LocalAxis[row, col];
-			Gl.glMultMatrixf(axis);
 			Gl.glCallList(displayList);
 			Gl.glPopMatrix();
 		}
