@@ -15,6 +15,8 @@ namespace Talnetec.Glue.Mesh {
 
 		[NonSerialized]
 		private int displayList;
+		[NonSerialized]
+		private float[] axis;
 
 		/// <summary>
 		/// materials is the scene's table, that the faces' materials come from.
@@ -23,18 +25,17 @@ namespace Talnetec.Glue.Mesh {
 		}
 
 		/// <summary>
-		/// Compiles the local axis and the faces into a display list: each face with its material
+		/// Compiles the faces into a display list, and the local axis for Draw: each face with its material
 		/// bound (diffuse on unit 0, lightmap on unit 1) and each corner with its texture
 		/// coordinates per channel.
 		/// </summary>
 		public void MakeDisplayList() {
 			displayList = Gl.glGenLists(1);
 			Gl.glNewList(displayList, Gl.GL_COMPILE);
-			float[] axis = new float[16];
+			axis = new float[16];
 			for (int col = 0; col < 4; col++)
 				for (int row = 0; row < 4; row++)
 					axis[col * 4 + row] = LocalAxis[row, col];
-			Gl.glMultMatrixf(axis);
 			foreach (Face face in Faces) {
 				face.Material.Bind();
 				enableUnit(Gl.GL_TEXTURE1_ARB, face.Material.Lightmap != null);
@@ -62,13 +63,14 @@ namespace Talnetec.Glue.Mesh {
 		}
 
 		/// <summary>
-		/// Draws at time, the 0..1 fraction of the whole animation: its position, rotation and
-		/// scale, then the list (local axis and faces).
+		/// Draws at time, the 0..1 fraction of the whole animation: the local axis, then its position,
+		/// rotation and scale, which are in the file's axes as the vertices are, then the faces.
 		/// </summary>
 		public void Draw(float time) {
 			if (displayList == 0)
 				MakeDisplayList();
 			Gl.glPushMatrix();
+			Gl.glMultMatrixf(axis);
 			new Vertex(at(Keyframer.ChannelType.Pos_x, time), at(Keyframer.ChannelType.Pos_y, time), at(Keyframer.ChannelType.Pos_z, time)).glTranslate();
 			new Quaternion(at(Keyframer.ChannelType.Rotation_x, time), at(Keyframer.ChannelType.Rotation_y, time),
 				at(Keyframer.ChannelType.Rotation_z, time), at(Keyframer.ChannelType.Rotation_w, time)).glMul();
