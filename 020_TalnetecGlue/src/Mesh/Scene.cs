@@ -22,7 +22,7 @@ namespace Talnetec.Glue.Mesh {
 
 		/// <summary>
 		/// Draws through the selected camera at time, the 0..1 fraction of the whole animation.
-		/// Both matrices are given back as they were, for the effects drawn after.
+		/// Both matrices are given back as they were, and fog is off again, for the effects drawn after.
 		/// </summary>
 		public void Draw(float time) {
 			Keyframer path = camera.Path;
@@ -51,6 +51,7 @@ namespace Talnetec.Glue.Mesh {
 			}
 			foreach (Mesh mesh in Meshes)
 				mesh.Draw(time);
+			Gl.glDisable(Gl.GL_FOG);
 			Gl.glPopMatrix();
 			Gl.glMatrixMode(Gl.GL_PROJECTION);
 			Gl.glPopMatrix();

@@ -187,7 +187,7 @@ namespace Talnetec.Mesh.Loader
 
 			loadRoll( c.Path, node );
 			loadRotations( c.Path, node );
-			foreach ( XmlNode fogNode in node.SelectNodes("Fog")){
+			foreach ( XmlNode fogNode in node.SelectNodes("Fog/*")){
 				c.FogEnabled = true;
 					switch ( fogNode.Name){
 					case "Color":
