@@ -35,6 +35,7 @@ namespace Talnetec.Main
 			Video.Width = Configuration.Width;
 			Video.Height = Configuration.Height;
 			Video.FullScreen = Configuration.FullScreen;
+			Video.Title = Configuration.Title;
 			Video.Resize();// NOTE: this is a bit odd, we probably want to add a threshold somewhere in case we load the data in a seperate thread
 			Video.ResizeEvent+=new Video.Video.ResizeEventHandler(Configuration.ResizeEventHandler);
 
