@@ -25,17 +25,27 @@ namespace Talnetec.Tests {
 
 		/// <summary>
 		/// The scene as name.xml and name.xml.gz; the scene effects register a scene under its
-		/// file name too, so each test takes a name of its own.
+		/// file name too, so each test takes a name of its own. Each pair of edits replaces a text
+		/// of the scene by another.
 		/// </summary>
-		private static string sceneDirectory(string name) {
+		private static string sceneDirectory(string name, params string[] edits) {
 			string directory = GlContext.NewDirectory();
-			string scene = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "scene.xml");
-			File.Copy(scene, directory + name + ".xml");
+			string scene = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "scene.xml"));
+			for (int i = 0; i < edits.Length; i += 2)
+				scene = scene.Replace(edits[i], edits[i + 1]);
+			File.WriteAllText(directory + name + ".xml", scene);
 			using (FileStream file = File.Create(directory + name + ".xml.gz"))
 			using (GZipStream gz = new GZipStream(file, CompressionMode.Compress))
-			using (FileStream source = File.OpenRead(scene))
-				source.CopyTo(gz);
+			using (StreamWriter writer = new StreamWriter(gz))
+				writer.Write(scene);
 			return directory;
+		}
+
+		private static EffectManager loadXmlScene(string name, params string[] edits) {
+			string directory = sceneDirectory(name, edits);
+			TextureManager.DirectoryPrefix = "";
+			return GlContext.LoadScript(directory, sceneScript("xml",
+				parameter("filename", name + ".xml") + parameter("rootDirectory", directory) + parameter("camera", "Side")));
 		}
 
 		private static string sceneScript(string type, string parameters) {
@@ -70,6 +80,36 @@ namespace Talnetec.Tests {
 				EffectManager effects = GlContext.LoadScript(directory, sceneScript(type,
 					parameter("filename", file) + parameter("rootDirectory", directory) + parameter("camera", "Side")));
 				assertMovesLeftToRight(effects.Effects[0]);
+			});
+		}
+
+		/// <summary>
+		/// Keys are in the file's Z-up axes, as the vertices are: moving along z goes up the
+		/// picture, not toward the camera.
+		/// </summary>
+		[Fact]
+		public void ObjectKeysMoveInTheFilesAxes() {
+			gl.Run(() => {
+				EffectManager effects = loadXmlScene("rising", "x=\"-15\" y=\"0\" z=\"0\"", "x=\"0\" y=\"0\" z=\"-15\"",
+					"x=\"15\" y=\"0\" z=\"0\"", "x=\"0\" y=\"0\" z=\"15\"");
+				const int below = 95, above = 385, centre = 320;
+				GlContext.DrawAt(effects.Effects[0], 0);
+				Assert.False(GlContext.IsBlack(GlContext.Pixel(centre, below)));
+				Assert.True(GlContext.IsBlack(GlContext.Pixel(centre, above)));
+				GlContext.DrawAt(effects.Effects[0], 1);
+				Assert.True(GlContext.IsBlack(GlContext.Pixel(centre, below)));
+				Assert.False(GlContext.IsBlack(GlContext.Pixel(centre, above)));
+			});
+		}
+
+		[Fact]
+		public void CameraFogTintsTheXmlSceneInItsColour() {
+			gl.Run(() => {
+				EffectManager effects = loadXmlScene("foggy", "<Target name=\"Side.Target\" />",
+					"<Target name=\"Side.Target\" /><Fog><Color r=\"1\" g=\"0\" b=\"0\" /><Exponential value=\"0\" /><Near value=\"5\" /><Far value=\"5\" /></Fog>");
+				GlContext.DrawAt(effects.Effects[0], 0);
+				byte[] quad = GlContext.Pixel(Left, Middle);
+				Assert.True(quad[0] > 200 && quad[1] < 50 && quad[2] < 50, string.Join(",", quad));
 			});
 		}
 
