@@ -25,17 +25,17 @@ namespace Talnetec.Glue.Mesh {
 		}
 
 		/// <summary>
-		/// Compiles the faces into a display list, and the local axis for Draw: each face with its material
-		/// bound (diffuse on unit 0, lightmap on unit 1) and each corner with its texture
-		/// coordinates per channel.
+		/// Keeps the local axis in OpenGL's column order for Draw, and compiles the faces into a
+		/// display list: each face with its material bound (diffuse on unit 0, lightmap on unit 1)
+		/// and each corner with its texture coordinates per channel.
 		/// </summary>
 		public void MakeDisplayList() {
-			displayList = Gl.glGenLists(1);
-			Gl.glNewList(displayList, Gl.GL_COMPILE);
 			axis = new float[16];
 			for (int col = 0; col < 4; col++)
 				for (int row = 0; row < 4; row++)
 					axis[col * 4 + row] = LocalAxis[row, col];
+			displayList = Gl.glGenLists(1);
+			Gl.glNewList(displayList, Gl.GL_COMPILE);
 			foreach (Face face in Faces) {
 				face.Material.Bind();
 				enableUnit(Gl.GL_TEXTURE1_ARB, face.Material.Lightmap != null);
