@@ -25,8 +25,8 @@ namespace Talnetec.Tests {
 					"<parameter name=\"width\" type=\"function\" value=\"0.5\" />" +
 					"</effect></effects></script>");
 				EffectManager effects = GlContext.LoadScript(directory,
-					"<script><textures>" +
-					"<texture name=\"rt-checker\"><filename>checker.ppm</filename><clamp /></texture>" +
+					"<script><shaders><!-- none here --></shaders><textures><!-- the picture, then the target -->" +
+					"<texture name=\"rt-checker\"><filename>checker.ppm</filename><!-- clamped --><clamp /></texture>" +
 					"<texture name=\"rt-target\"><size width=\"64\" height=\"64\" /></texture>" +
 					"</textures><effects><effect type=\"Layer\" name=\"into target\" start=\"0\" stop=\"10\">" +
 					"<rendertarget texture=\"rt-target\" />" +

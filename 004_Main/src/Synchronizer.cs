@@ -30,6 +30,7 @@ public sealed class Synchronizer
 			channel.Type = (Channel.InterpolationType)Enum.Parse(typeof(Channel.InterpolationType), xmlChannel.Attributes.GetNamedItem("type").InnerText);
 
 			foreach(XmlNode xmlDot in xmlChannel.ChildNodes){
+				if(xmlDot.Name != "Dot") continue;
 				float val = 1.0f;
 				float time = Convert.ToSingle(xmlDot.Attributes.GetNamedItem("time").InnerText);
 				string label = xmlDot.Attributes.GetNamedItem("label").InnerText;

@@ -66,6 +66,8 @@ namespace Talnetec.Glue {
 					case "defaultImage":
 						DefaultImage = child.Attributes.GetNamedItem("filename").InnerText;
 						break;
+					case "#comment":
+						break;
 					default:
 						throw new Exception("unknown element in video section : " + child.Name + " = " + child.InnerText);
 				}

@@ -43,6 +43,7 @@ namespace Talnetec.Main
 				switch(node.Name){
 					case "shaders":
 						foreach(XmlNode shaderNode in node.ChildNodes){
+							if(shaderNode.Name != "shader") continue;
 							Shader shader = new Shader(shaderNode.Attributes.GetNamedItem("name").InnerText);
 							
 							shader.SetVertex(shaderNode.Attributes.GetNamedItem("vertex").InnerText);
@@ -74,6 +75,7 @@ namespace Talnetec.Main
 					case "textures":
 						// textures
 						foreach(XmlNode textureNode in node.ChildNodes){
+							if(textureNode.Name != "texture") continue;
 							LoadTexture(textureNode);
 						}
 						break;
@@ -176,6 +178,7 @@ namespace Talnetec.Main
 			foreach(XmlNode node in rootNode.ChildNodes){
 				switch(node.Name){
 					case "resize-filter":
+					case "#comment":
 						break;
 
 					case "filename":
