@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Threading;
 using Talnetec.Glue;
 using Talnetec.Main;
 using Xunit;
@@ -60,6 +62,45 @@ namespace Talnetec.Tests {
 				Parser.EventChannels[7] = 1f;
 				GlContext.DrawAt(effects.Effects[0], 0);
 				Assert.False(GlContext.IsBlack(GlContext.Pixel(320, 240)));
+			});
+		}
+
+		/// <summary>Blend of a dark grey (64) under a light grey (191), at full opacity.</summary>
+		[Theory]
+		[InlineData("Dissolve", 191)]
+		[InlineData("Overlay", 96)]
+		[InlineData("SoftLight", 88)]
+		public void BlendMixesTheTwoTexturesByItsType(string type, int grey) {
+			gl.Run(() => {
+				string directory = GlContext.NewDirectory();
+				Configuration.DataDir = directory;
+				File.WriteAllText(directory + "dark.ppm", "P3\n1 1\n255\n64 64 64\n");
+				File.WriteAllText(directory + "light.ppm", "P3\n1 1\n255\n191 191 191\n");
+				EffectManager effects = GlContext.LoadScript(directory,
+					"<script><textures><texture name=\"dark " + type + "\"><filename>dark.ppm</filename></texture>" +
+					"<texture name=\"light " + type + "\"><filename>light.ppm</filename></texture></textures>" +
+					"<effects><effect type=\"Blend\" name=\"blend\" start=\"0\" stop=\"10\">" +
+					"<parameter name=\"texture1\" type=\"texture\" value=\"dark " + type + "\" />" +
+					"<parameter name=\"texture2\" type=\"texture\" value=\"light " + type + "\" />" +
+					"<parameter name=\"type\" type=\"System.String\" value=\"" + type + "\" />" +
+					"<parameter name=\"opacity\" type=\"function\" value=\"1\" /></effect></effects></script>");
+
+				GlContext.DrawAt(effects.Effects[0], 0);
+				byte[] pixel = GlContext.Pixel(320, 240);
+				for (int i = 0; i < 3; i++)
+					Assert.True(Math.Abs(pixel[i] - grey) <= 3, type + " gives " + string.Join(",", pixel));
+			});
+		}
+
+		[Fact]
+		public void TimerCountsTheSecondsSinceItWasMade() {
+			gl.Run(() => {
+				EffectManager effects = new EffectManager();
+				effects.LoadAllModules("effects");
+				Effect timer = effects.CreateEffect("Timer");
+				Thread.Sleep(200);
+				Hashtable parameters = (Hashtable)timer.GetType().GetMethod("Draw", new[] { typeof(Hashtable) }).Invoke(timer, new object[] { new Hashtable() });
+				Assert.InRange((double)parameters["timer"], 0.2, 10);
 			});
 		}
 

@@ -20,7 +20,7 @@ namespace Talnetec.Effects
 
 		public Hashtable Draw(Hashtable parameters)
 		{
-			parameters["timer"] = (time.Ticks - DateTime.Now.Ticks) * 1e-07;
+			parameters["timer"] = (DateTime.Now.Ticks - time.Ticks) * 1e-07;
 
 			return (parameters);
 		}

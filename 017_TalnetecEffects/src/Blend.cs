@@ -29,7 +29,7 @@ uniform float noiseScale;
 uniform int blendmode;
 
 vec4 white = vec4(1.0, 1.0, 1.0, 1.0);
-vec4 lumCoeff = vec4(0.2125, 0.7154, 0.0721, 1.0);
+vec4 lumCoeff = vec4(0.2125, 0.7154, 0.0721, 0.0);
 
 vec4 blendNormal( vec4 base, vec4 blend) {
 return blend;
@@ -96,7 +96,7 @@ return result;
 }
 
 vec4 blendSoftLight(vec4 base, vec4 blend) {
-return 2.0 * base * blend + base * base - 2.0 + base * base * blend;
+return 2.0 * base * blend + base * base - 2.0 * base * base * blend;
 }
 
 vec4 blendHardLight(vec4 base, vec4 blend) {
@@ -149,6 +149,8 @@ if (blendmode == 0)
   result = blendNormal(base, blend);
 else if (blendmode == 1)
   result = blendAverage(base, blend);
+else if (blendmode == 2)
+  result = blendDissolve(base, blend);
 else if (blendmode == 3)
   result = blendBehind(base, blend);
 else if (blendmode == 4)

@@ -28,7 +28,7 @@ namespace Talnetec.Effects {
 				kernel[14] = vec2( -0.042914, 0.994714 );
 				kernel[15] = vec2( -0.462629, 0.301998 );
 				vec2 uv = gl_TexCoord[0].xy;
-				vec4 color;
+				vec4 color = vec4(0.0);
 
 				for (int i = 0; i < 16; i++) {
 				  color += texture2D(T0, uv+(kernel[i]*vec2(bf*scale)));
