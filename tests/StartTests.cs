@@ -69,6 +69,12 @@ namespace Talnetec.Tests {
 				"<effects><effect type=\"Layer\" name=\"the other folder\" start=\"0\" stop=\"2\">" +
 				"<parameter name=\"texture\" type=\"texture\" value=\"other\" /></effect></effects></script>");
 			Process.Start("sox", "-n -r 44100 -c 2 " + directory + "demo.ogg synth 2 sine 440").WaitForExit();
+			// the folder's synchronizer.xml is the one read
+			File.WriteAllText(directory + "synchronizer.xml", "<Synchronizer><Channel id=\"1\" label=\"beat\" type=\"Wobble\" /></Synchronizer>");
+			Run broken = new Run("-d " + directory);
+			Assert.NotEqual(0, broken.Wait(60));
+			Assert.Contains("Wobble", broken.Output);
+			File.WriteAllText(directory + "synchronizer.xml", "<Synchronizer />");
 
 			Run run = new Run("-f false -d " + directory);
 			Assert.True(run.Wait(60) == 0, run.Output);

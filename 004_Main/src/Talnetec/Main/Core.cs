@@ -39,7 +39,6 @@ namespace Talnetec.Main
 			Video.Resize();// NOTE: this is a bit odd, we probably want to add a threshold somewhere in case we load the data in a seperate thread
 			Video.ResizeEvent+=new Video.Video.ResizeEventHandler(Configuration.ResizeEventHandler);
 
-			Music = new Music();
 			EffectManager = new EffectManager();
 			
 			EffectManager.LoadAllModules("effects");
@@ -48,6 +47,8 @@ namespace Talnetec.Main
 			Talnetec.Glue.Logging.Console.GeneralWroteEvent += new Talnetec.Glue.Logging.Console.WroteEventHandler(printToConsole);
 		}
 		public static void PostInit(){
+			// after the command line, so that synchronizer.xml comes from its data directory
+			Music = new Music();
 			Video.Init();
 			
 		}
