@@ -24,9 +24,8 @@ namespace Talnetec.Tests {
 		}
 
 		/// <summary>
-		/// The scene as name.xml and name.xml.gz; the scene effects register a scene under its
-		/// file name too, so each test takes a name of its own. Each pair of edits replaces a text
-		/// of the scene by another.
+		/// The scene as name.xml and name.xml.gz in a folder of its own. Each pair of edits
+		/// replaces a text of the scene by another.
 		/// </summary>
 		private static string sceneDirectory(string name, params string[] edits) {
 			string directory = GlContext.NewDirectory();
@@ -99,6 +98,33 @@ namespace Talnetec.Tests {
 				GlContext.DrawAt(effects.Effects[0], 1);
 				Assert.True(GlContext.IsBlack(GlContext.Pixel(centre, below)));
 				Assert.False(GlContext.IsBlack(GlContext.Pixel(centre, above)));
+			});
+		}
+
+		/// <summary>
+		/// A scene is kept under its whole path: one file name in two folders gives two scenes (the
+		/// quad of the second stays right), and a scene named by its whole path alone loads too.
+		/// </summary>
+		[Theory]
+		[InlineData("xml")]
+		[InlineData("SceneEffect")]
+		public void ScenesAreKeptUnderTheirWholePath(string type) {
+			gl.Run(() => {
+				string left = sceneDirectory("twin"), right = sceneDirectory("twin", "x=\"-15\"", "x=\"15\"");
+				TextureManager.DirectoryPrefix = "";
+				string effect = "<effect type=\"" + type + "\" name=\"twin\" start=\"0\" stop=\"10\">" + parameter("filename", "twin.xml") +
+					parameter("camera", "Side") + parameter("rootDirectory", "{0}") + "</effect>";
+				EffectManager effects = GlContext.LoadScript(left, "<script><effects>" +
+					string.Format(effect, left) + string.Format(effect, right) + string.Format(effect, left) + "</effects></script>");
+				for (int i = 0; i < 3; i++) {
+					GlContext.DrawAt(effects.Effects[i], 0);
+					Assert.Equal(i == 1, GlContext.IsBlack(GlContext.Pixel(Left, Middle)));
+				}
+
+				string whole = sceneDirectory("whole");
+				TextureManager.DirectoryPrefix = whole;
+				assertMovesLeftToRight(GlContext.LoadScript(whole, sceneScript(type,
+					parameter("filename", whole + "whole.xml") + parameter("camera", "Side"))).Effects[0]);
 			});
 		}
 

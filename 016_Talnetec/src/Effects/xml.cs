@@ -32,7 +32,7 @@ namespace Talnetec.Effects
 			bool found = Glue.Manager<Glue.Mesh.Scene>.ContainsKey(manager_name);
 			if ( found )
 			{
-				mesh3d = Glue.Manager<Glue.Mesh.Scene>.Get ( filename );
+				mesh3d = Glue.Manager<Glue.Mesh.Scene>.Get ( manager_name );
 				return;
 			}
 			start = DateTime.Now;
@@ -40,7 +40,7 @@ namespace Talnetec.Effects
 
 			Glue.Manager<Glue.Mesh.Scene>.Add( manager_name, mesh3d);
 			mesh3d.DestroyInternalDataKeepDisplayList();
-			Glue.Manager<Glue.Mesh.Scene>.Add( filename, mesh3d);
+			Glue.Manager<Glue.Mesh.Scene>.Set( filename, mesh3d);
 		}
 
 		public override Object Draw()

@@ -41,7 +41,7 @@ namespace Talnetec.Effects
             // same file share one parsed scene.
             if (Glue.Manager<Glue.Mesh.Scene>.ContainsKey(filename2) == true)
             {
-                mesh3d = Talnetec.Glue.Manager<Glue.Mesh.Scene>.Get(filename);
+                mesh3d = Talnetec.Glue.Manager<Glue.Mesh.Scene>.Get(filename2);
             }
             else
             {
@@ -49,7 +49,7 @@ namespace Talnetec.Effects
                 mesh3d = l.Load(filename);
                 Talnetec.Glue.Manager<Glue.Mesh.Scene>.Add(filename2, mesh3d);
                 mesh3d.DestroyInternalDataKeepDisplayList();
-                Talnetec.Glue.Manager<Glue.Mesh.Scene>.Add(filename, mesh3d);
+                Talnetec.Glue.Manager<Glue.Mesh.Scene>.Set(filename, mesh3d);
             }
 
         }
