@@ -72,7 +72,8 @@ namespace Talnetec.Tests {
 		public void SceneDrawsThroughItsCameraAndMovesWithTheTimer(string type, string extension) {
 			gl.Run(() => {
 				string file = type + "-scene" + extension;
-				string directory = sceneDirectory(type + "-scene");
+				// the last key gives its x before its time
+				string directory = sceneDirectory(type + "-scene", "time=\"50F\" x=\"15\"", "x=\"15\" time=\"50F\"");
 				// the texture and the .gz scene are read through these prefixes, the .xml scene is not
 				TextureManager.DirectoryPrefix = "";
 				Configuration.DataDir = "";
@@ -125,6 +126,27 @@ namespace Talnetec.Tests {
 				TextureManager.DirectoryPrefix = whole;
 				assertMovesLeftToRight(GlContext.LoadScript(whole, sceneScript(type,
 					parameter("filename", whole + "whole.xml") + parameter("camera", "Side"))).Effects[0]);
+			});
+		}
+
+		/// <summary>
+		/// SaxLoader finds the look-at keys of the camera however the Targets are written. The
+		/// target is raised (z = 15 in the file), so the quad, at x = 0 halfway, is seen low.
+		/// </summary>
+		[Theory]
+		[InlineData("static", "<Target name=\"Side.Target\">", "<Target name=\"Side.Target\"><Position x=\"0\" y=\"0\" z=\"15\" /></Target><Target name=\"Unseen\">")]
+		[InlineData("noted", "<Targets>", "<Targets><Note />")]
+		[InlineData("shared", "<Cameras>", "<Cameras><TargetCamera name=\"Front\"><Target name=\"Side.Target\" /></TargetCamera>")]
+		public void SceneEffectLooksAtTheTargetOfItsCamera(string name, string from, string to) {
+			gl.Run(() => {
+				string directory = sceneDirectory(name, from, to,
+					"<Key time=\"0F\" x=\"0\" y=\"0\" z=\"0\" />", "<Key time=\"0F\" x=\"0\" y=\"0\" z=\"15\" />");
+				TextureManager.DirectoryPrefix = "";
+				EffectManager effects = GlContext.LoadScript(directory, sceneScript("SceneEffect",
+					parameter("filename", name + ".xml") + parameter("rootDirectory", directory) + parameter("camera", "Side")));
+				GlContext.DrawAt(effects.Effects[0], 0.5f);
+				Assert.False(GlContext.IsBlack(GlContext.Pixel(320, 95)));
+				Assert.True(GlContext.IsBlack(GlContext.Pixel(320, Middle)));
 			});
 		}
 

@@ -70,6 +70,7 @@ namespace Talnetec.Mesh.Loader
             AxisConvertMatrix.Load3dsToOpenGL();
 
             scene = new Scene();
+            cameraTargetsLook.Clear();
 
             XmlReaderSettings settings = new XmlReaderSettings();
             // Whitespace and comments are dropped, so Read lands on element nodes and the
@@ -534,39 +535,43 @@ namespace Talnetec.Mesh.Loader
                                     r.Skip();
                                     break;
                                 case "Position":
-                                    // LoadVertex leaves the reader on an attribute, so the Read
-                                    // below moves to the first child of Position.
+                                    // LoadVertex leaves the reader on an attribute; the whole
+                                    // Position is then read into a node, which leaves the reader
+                                    // on the node after it.
                                     Vertex position = this.LoadVertex(r);
                                     bool animated = false;
-                                    r.Read(); // -> position child
+                                    r.MoveToElement();
+                                    XmlNode positionNode = new XmlDocument().ReadNode(r);
                                     // A target shared by several cameras puts the same look-at
                                     // data into the path of each one.
                                     foreach (Camera camera in this.cameraTargetsLook.Keys)
                                     {
                                         if (this.cameraTargetsLook[camera] == name)
                                         {
-                                            switch (r.Name)
+                                            // Each camera reads the Position with a reader of its own.
+                                            XmlReader p = new XmlNodeReader(positionNode);
+                                            p.Read();
+                                            p.Read(); // -> position child
+                                            switch (p.Name)
                                             {
                                                 case "Anim":
                                                     // Animated look-at keys are multiplied by the axis
                                                     // conversion matrix before they are stored.
-                                                    this.loadPositionAnim(r.ReadSubtree(), camera.Path, Glue.Math3d.Keyframer.ChannelType.LOOKAT, AxisConvertMatrix);
+                                                    this.loadPositionAnim(p.ReadSubtree(), camera.Path, Glue.Math3d.Keyframer.ChannelType.LOOKAT, AxisConvertMatrix);
                                                     animated = true;
-                                                    r.Skip();
                                                     break;
                                                 default:
                                                     Console.Write("Skippin target position node: ");
-                                                    info(r);
-                                                    r.Skip();
+                                                    info(p);
                                                     break;
                                             }
                                             // Without an Anim child, the camera gets one fixed
-                                            // look-at key at time 0 from the static position.
+                                            // look-at key at time 0 from the static position,
+                                            // converted as the animated keys are.
                                             if (!animated)
-                                                camera.Path.AddLookat(0, position);
+                                                camera.Path.AddLookat(0, AxisConvertMatrix * position);
                                         }
                                     }
-                                    r.Skip();
                                     break;
                                 case "Rotation":
                                     r.Skip();
@@ -586,7 +591,6 @@ namespace Talnetec.Mesh.Loader
                     default:
                         Console.Write("Skippin Targets node: ");
                         info(r);
-                        r.Skip();
                         break;
                 }
                 // Moves past the Target or the skipped node, so the loop reaches the next sibling
@@ -652,21 +656,22 @@ namespace Talnetec.Mesh.Loader
                                     info(r);
                                     break;
                             }
+                        }
 
 
-                            // Only POSITION and LOOKAT are accepted; any other channel type
-                            // throws.
-                            switch (target)
-                            {
-                                case Keyframer.ChannelType.POSITION:
-                                    k.AddPosition(time / fps, matrix * v);
-                                    break;
-                                case Keyframer.ChannelType.LOOKAT:
-                                    k.AddLookat(time / fps, matrix * v);
-                                    break;
-                                default:
-                                    throw new Exception("godverdomme! hoe durf je " + target + " op te geven als target!!!one!!");
-                            }
+                        // One key is added for each Key element, after all of its attributes are
+                        // read. Only POSITION and LOOKAT are accepted; any other channel type
+                        // throws.
+                        switch (target)
+                        {
+                            case Keyframer.ChannelType.POSITION:
+                                k.AddPosition(time / fps, matrix * v);
+                                break;
+                            case Keyframer.ChannelType.LOOKAT:
+                                k.AddLookat(time / fps, matrix * v);
+                                break;
+                            default:
+                                throw new Exception("godverdomme! hoe durf je " + target + " op te geven als target!!!one!!");
                         }
                         r.Skip();
                         break;
