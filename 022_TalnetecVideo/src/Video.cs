@@ -27,10 +27,10 @@ namespace Talnetec.Video {
 		public int Width  {
 			get { return width; }
 			set { 
-				width=value;
 				if (width != value) {
+					width=value;
 					if (width != 0 && height != 0) {
-						resizeHandler(this,width,height);
+						if (resizeHandler != null) resizeHandler(this,width,height);
 						Resize(); 
 					}
 				}
@@ -39,10 +39,10 @@ namespace Talnetec.Video {
 		public int Height  {
 			get { return height; }
 			set { 
-				height=value;
 				if (height != value) {
+					height=value;
 					if (width != 0 && height != 0) {
-						resizeHandler(this,width,height);
+						if (resizeHandler != null) resizeHandler(this,width,height);
 						Resize(); 
 					}
 				}
@@ -185,7 +185,7 @@ namespace Talnetec.Video {
 			Gl.glPushMatrix();
 			Gl.glLoadIdentity();
 
-			Glu.gluPerspective(60, Width / Height, 1, 1000);
+			Glu.gluPerspective(60, (double)Width / Height, 1, 1000);
 			
 			Gl.glMatrixMode (Gl.GL_MODELVIEW);
 			Gl.glPushMatrix();

@@ -59,7 +59,7 @@ namespace Talnetec.Video {
 				break;
 			    case Sdl.SDL_MOUSEMOTION:
 				int kz = Height-evt.motion.y;
-				Mouse.MouseMovementEvent(this,new Mouse.MouseMovementEventArgs(evt.motion.x,kz,evt.motion.xrel,evt.motion.yrel));
+				Mouse.MouseMovementEvent(this,new Mouse.MouseMovementEventArgs(evt.motion.x,kz,evt.motion.xrel,-evt.motion.yrel));
 				break;
 			    case Sdl.SDL_MOUSEBUTTONDOWN:
 				Mouse.MouseButtonEvent(this,new Mouse.MouseButtonEventArgs(-1));

@@ -57,10 +57,11 @@ namespace Talnetec.Video {
 			if (args.Button==MouseButtons.Left) c=1;
 			if (args.Button==MouseButtons.Middle) c|=2;
 			if (args.Button==MouseButtons.Right) c|=4;
-			Mouse.MouseButtonEvent(this,new Mouse.MouseButtonEventArgs(c));
+			// pressed buttons are negative, as VideoSdl's -1 for a press and +1 for a release
+			Mouse.MouseButtonEvent(this,new Mouse.MouseButtonEventArgs(-c));
 		}
 		private void onmousemove(object obj, MouseEventArgs args) {
-			Mouse.MouseMovementEventArgs a = new Mouse.MouseMovementEventArgs(args.X,Height-args.Y,lastx-args.X,lasty-args.Y);
+			Mouse.MouseMovementEventArgs a = new Mouse.MouseMovementEventArgs(args.X,Height-args.Y,args.X-lastx,lasty-args.Y);
 			Mouse.MouseMovementEvent(this,a);
 			lastx=args.X;
 			lasty=args.Y;
