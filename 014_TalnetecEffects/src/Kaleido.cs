@@ -34,8 +34,8 @@ namespace Talnetec.Effects
             Rotation.SetVar(0, timer);
             alpha.SetVar(0, timer);
             
-            Tao.OpenGl.Gl.glOrtho(1, -1, 1, -1, 100, -100);
             Tao.OpenGl.Gl.glPushMatrix();
+            Tao.OpenGl.Gl.glOrtho(1, -1, 1, -1, 100, -100);
             Tao.OpenGl.Gl.glLoadIdentity();
 
             texture.Bind();

@@ -139,12 +139,12 @@ namespace Talnetec.Effects {
       var i = ((float)rnd.NextDouble()-0.5f);
       var j = ((float)rnd.NextDouble()-0.5f);
       pp.Direction = (new Vertex (h,i,j).Normalize())
-        * ( (-0.5 + .5 * rnd.NextDouble()) * VelocityVar + Velocity);
-      pp.Ttl = TimeSpan.FromMilliseconds (Life + LifeVar * (-0.5 + .5 * rnd.NextDouble()));
+        * ( (-0.5 + rnd.NextDouble()) * VelocityVar + Velocity);
+      pp.Ttl = TimeSpan.FromMilliseconds (Life + LifeVar * (-0.5 + rnd.NextDouble()));
       if (pp.Ttl.Ticks == 0) pp.Ttl = TimeSpan.FromMilliseconds (1);
       pp.Death = DateTime.Now + pp.Ttl;
-      pp.Spin = (float) (Spin + (-0.5 + .5 * rnd.NextDouble()) * SpinVar);
-      pp.Size = (float) (Size+ (-0.5 + .5 * rnd.NextDouble()) * SizeVar);
+      pp.Spin = (float) (Spin + (-0.5 + rnd.NextDouble()) * SpinVar);
+      pp.Size = (float) (Size+ (-0.5 + rnd.NextDouble()) * SizeVar);
       return pp;
       
     }

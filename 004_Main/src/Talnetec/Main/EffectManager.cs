@@ -145,7 +145,7 @@ namespace Talnetec.Main
 			foreach(Type t in types) {
 				if(t.IsSubclassOf(typeof(Effect))){
 					console.WriteLine("adding type effect: "+t);
-					effect_types.Add(t.Name, t);
+					effect_types[t.Name] = t;
 				}
 			}
 		}
