@@ -84,6 +84,11 @@ namespace Talnetec.Glue
 				{
 					Gl.glDeleteTextures(1, ref Id);
 				}
+				if (isTarget)
+				{
+					Gl.glDeleteFramebuffersEXT(1, ref fb);
+					Gl.glDeleteRenderbuffersEXT(1, ref depth_rb);
+				}
 				Active = false;
 			}
 		}
@@ -194,6 +199,7 @@ namespace Talnetec.Glue
 					channelOrder = Gl.GL_RGBA;
 					break;
 				default:
+					Sdl.SDL_FreeSurface(ptr);
 					throw new Exception("bits per pixel " + format.BitsPerPixel + " not suppooeruto");
 			}
 			

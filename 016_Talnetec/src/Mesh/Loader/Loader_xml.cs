@@ -337,11 +337,13 @@ namespace Talnetec.Mesh.Loader
 
 				doc = new XmlDocument();
 				doc.Load ( gzf );
+				gzf.Close();
 				break;
 			default:
 				Stream fs = new FileStream ( DataDir + filename,FileMode.Open);
 				doc = new XmlDocument();
 				doc.Load ( fs);
+				fs.Close();
 				break;
 			}
 			XmlNodeList nodeList = doc.SelectNodes("/Scene/Materials");
