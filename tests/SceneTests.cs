@@ -16,7 +16,7 @@ namespace Talnetec.Tests {
 	/// </summary>
 	[Collection("gl")]
 	public class SceneTests {
-		private const int Left = 175, Right = 465, Middle = 240;
+		private const int Left = 175, Right = 465, Middle = 240, Centre = 320, Below = 95;
 		private readonly GlContext gl;
 
 		public SceneTests(GlContext gl) {
@@ -92,13 +92,13 @@ namespace Talnetec.Tests {
 			gl.Run(() => {
 				EffectManager effects = loadXmlScene("rising", "x=\"-15\" y=\"0\" z=\"0\"", "x=\"0\" y=\"0\" z=\"-15\"",
 					"x=\"15\" y=\"0\" z=\"0\"", "x=\"0\" y=\"0\" z=\"15\"");
-				const int below = 95, above = 385, centre = 320;
+				const int above = 385;
 				GlContext.DrawAt(effects.Effects[0], 0);
-				Assert.False(GlContext.IsBlack(GlContext.Pixel(centre, below)));
-				Assert.True(GlContext.IsBlack(GlContext.Pixel(centre, above)));
+				Assert.False(GlContext.IsBlack(GlContext.Pixel(Centre, Below)));
+				Assert.True(GlContext.IsBlack(GlContext.Pixel(Centre, above)));
 				GlContext.DrawAt(effects.Effects[0], 1);
-				Assert.True(GlContext.IsBlack(GlContext.Pixel(centre, below)));
-				Assert.False(GlContext.IsBlack(GlContext.Pixel(centre, above)));
+				Assert.True(GlContext.IsBlack(GlContext.Pixel(Centre, Below)));
+				Assert.False(GlContext.IsBlack(GlContext.Pixel(Centre, above)));
 			});
 		}
 
@@ -145,8 +145,8 @@ namespace Talnetec.Tests {
 				EffectManager effects = GlContext.LoadScript(directory, sceneScript("SceneEffect",
 					parameter("filename", name + ".xml") + parameter("rootDirectory", directory) + parameter("camera", "Side")));
 				GlContext.DrawAt(effects.Effects[0], 0.5f);
-				Assert.False(GlContext.IsBlack(GlContext.Pixel(320, 95)));
-				Assert.True(GlContext.IsBlack(GlContext.Pixel(320, Middle)));
+				Assert.False(GlContext.IsBlack(GlContext.Pixel(Centre, Below)));
+				Assert.True(GlContext.IsBlack(GlContext.Pixel(Centre, Middle)));
 			});
 		}
 
