@@ -22,13 +22,13 @@ namespace Talnetec.Main
 		public static Texture Background;
 		public static Texture Spinner;
 		public static bool loadingFinished = false;
-		public static DateTime t2 = DateTime.Now;
+		public static DateTime lastDrawn = DateTime.Now;
 		public static float Progress = 0f;
 		
-		public static void Drawthingy(object sender, WroteEventArgs e){
+		public static void DrawLoadingScreen(object sender, WroteEventArgs e){
 			// drawing background
-			if(DateTime.Now - t2 > TimeSpan.FromSeconds(0.06)){
-				t2 = DateTime.Now;
+			if(DateTime.Now - lastDrawn > TimeSpan.FromSeconds(0.06)){
+				lastDrawn = DateTime.Now;
 				Shader.UnBind();
 
 				Gl.glPushAttrib(-1);
@@ -165,7 +165,7 @@ namespace Talnetec.Main
 			Background = TextureManager.LoadTexture("loadingScreen", Configuration.LoadingImage);
 			Spinner = TextureManager.LoadTexture("loadingScreen", "data/loadingSpinner.png");
 			
-			Talnetec.Glue.Logging.Console.GeneralWroteEvent += new Talnetec.Glue.Logging.Console.WroteEventHandler(Drawthingy);
+			Talnetec.Glue.Logging.Console.GeneralWroteEvent += new Talnetec.Glue.Logging.Console.WroteEventHandler(DrawLoadingScreen);
 			KeyBoard.KeyDown += new KeyBoard.KeyEventHandler(die);
 
 			// ------ LOAD SCRIPT ----
@@ -174,7 +174,7 @@ namespace Talnetec.Main
 			script.LoadXml(Configuration.DataDir+"/script.xml");
 			
 			Core.Music.Play(Configuration.DataDir+"demo.ogg");
-			Talnetec.Glue.Logging.Console.GeneralWroteEvent -= new Talnetec.Glue.Logging.Console.WroteEventHandler(Drawthingy);
+			Talnetec.Glue.Logging.Console.GeneralWroteEvent -= new Talnetec.Glue.Logging.Console.WroteEventHandler(DrawLoadingScreen);
 			KeyBoard.KeyDown += new KeyBoard.KeyEventHandler(seek);
 
 			// ------- Load stuffzz ends -------

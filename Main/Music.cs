@@ -62,9 +62,9 @@ namespace Talnetec.Main
 
 			start = DateTime.Now;
 
-			int pos1 = SdlMixer.Mix_PlayMusic(musicPtr, 0);
+			int result = SdlMixer.Mix_PlayMusic(musicPtr, 0);
 			SdlMixer.Mix_VolumeMusic(Configuration.Volume);
-			if(pos1 == -1){
+			if(result == -1){
 				throw new Exception("error loading music");
 			}
 			UpdateSamples();

@@ -111,7 +111,7 @@ namespace Talnetec.Main
 
 		public Material LoadMaterial(XmlNode nodeList){
 			string name = nodeList.Attributes.GetNamedItem("name").InnerText;
-			string shaderut = nodeList.Attributes.GetNamedItem("shader").InnerText;
+			string shaderName = nodeList.Attributes.GetNamedItem("shader").InnerText;
 
 			Material material = new Material(name);
 

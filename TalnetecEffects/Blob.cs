@@ -217,7 +217,7 @@ namespace Talnetec.Effects
 		/// <summary>
 		/// Approximates a normal from finite differences of the radius with step eps.
 		/// </summary>
-		public void radius_rw(float x, float y, float z)
+		public void radiusNormal(float x, float y, float z)
 		{
 			float eps = 0.001f;
 			float rad = radius(x, y, z);

@@ -172,7 +172,7 @@ namespace Talnetec.Effects
 			return amplitude.Calculate();
 		}
 		
-		public void radius_rw(float x, float y, float z)
+		public void radiusNormal(float x, float y, float z)
 		{
 			float d=0.001f;
 			float dr=radius(x, y, z);
@@ -239,17 +239,17 @@ namespace Talnetec.Effects
 				float l;
 				
 				l = radius(((Vertex)vertices[v1]).x, ((Vertex)vertices[v1]).y, s);
-				radius_rw(((Vertex)vertices[v1]).x, ((Vertex)vertices[v1]).y, ((Vertex)vertices[v1]).z);
+				radiusNormal(((Vertex)vertices[v1]).x, ((Vertex)vertices[v1]).y, ((Vertex)vertices[v1]).z);
 				Gl.glTexCoord2d(((Vertex)vertices[v1]).u, ((Vertex)vertices[v1]).v);
 				Gl.glVertex3d(((Vertex)vertices[v1]).x*l, ((Vertex)vertices[v1]).y*l, ((Vertex)vertices[v1]).z*l);
 				
 				l = radius(((Vertex)vertices[v2]).x, ((Vertex)vertices[v2]).y, s);
-				radius_rw(((Vertex)vertices[v2]).x, ((Vertex)vertices[v2]).y, ((Vertex)vertices[v2]).z);
+				radiusNormal(((Vertex)vertices[v2]).x, ((Vertex)vertices[v2]).y, ((Vertex)vertices[v2]).z);
 				Gl.glTexCoord2d(((Vertex)vertices[v2]).u, ((Vertex)vertices[v2]).v);
 				Gl.glVertex3d(((Vertex)vertices[v2]).x*l, ((Vertex)vertices[v2]).y*l, ((Vertex)vertices[v2]).z*l);
 				
 				l = radius(((Vertex)vertices[v3]).x, ((Vertex)vertices[v3]).y, s);
-				radius_rw(((Vertex)vertices[v3]).x, ((Vertex)vertices[v3]).y, ((Vertex)vertices[v3]).z);
+				radiusNormal(((Vertex)vertices[v3]).x, ((Vertex)vertices[v3]).y, ((Vertex)vertices[v3]).z);
 				Gl.glTexCoord2d(((Vertex)vertices[v3]).u, ((Vertex)vertices[v3]).v);
 				Gl.glVertex3d(((Vertex)vertices[v3]).x*l, ((Vertex)vertices[v3]).y*l, ((Vertex)vertices[v3]).z*l);
 				

@@ -22,20 +22,20 @@ namespace Talnetec.Effects
         [Parameter(Description = "interne tijdseenheid")]
         public float timer;
 
-        private Scene mesh3d;
+        private Scene scene;
         private DateTime start;
 
         public SceneBin()
         {
-            mesh3d = null;
+            scene = null;
         }
         public override void Init()
         {
             string serialId = filename;
             System.Diagnostics.Debug.WriteLine("bin serialised filename "+serialId);
-            mesh3d = Manager<Scene>.ContainsKey(serialId) ? Manager<Scene>.Get(serialId) : null;
+            scene = Manager<Scene>.ContainsKey(serialId) ? Manager<Scene>.Get(serialId) : null;
         
-            if (mesh3d == null)
+            if (scene == null)
             {
                  // Deserialize the scene from the file
                 FileStream fs = new FileStream(filename, FileMode.Open);
@@ -46,7 +46,7 @@ namespace Talnetec.Effects
 
                     // Deserialize the scene from the file and 
                     // assign the reference to the local variable.
-                    mesh3d = (Scene)formatter.Deserialize(fs);
+                    scene = (Scene)formatter.Deserialize(fs);
                 }
                 catch (SerializationException e)
                 {
@@ -58,7 +58,7 @@ namespace Talnetec.Effects
                     fs.Close();
                 }
             
-                Manager<Scene>.Add(serialId, mesh3d);
+                Manager<Scene>.Add(serialId, scene);
             }
             start = DateTime.Now;
         }
@@ -73,8 +73,8 @@ namespace Talnetec.Effects
 
             Gl.glDisable(Gl.GL_DEPTH_TEST);
        
-            mesh3d.SelectCamera(camera);
-            mesh3d.Draw(timer);
+            scene.SelectCamera(camera);
+            scene.Draw(timer);
 
             return null;
         }

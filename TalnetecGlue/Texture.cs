@@ -12,7 +12,7 @@ using Console = Talnetec.Glue.Logging.Console;
 namespace Talnetec.Glue
 {
 	/// <summary>
-	/// Texture class. Abclure from openGL object encapsulation
+	/// Texture class. Encapsulates an OpenGL texture object
 	/// </summary>
 	[Serializable]
 	public sealed class Texture : System.Runtime.Serialization.IDeserializationCallback

@@ -58,8 +58,8 @@ namespace Talnetec.Video {
 				KeyBoard.KeyPressed((char)evt.key.keysym.sym);
 				break;
 			    case Sdl.SDL_MOUSEMOTION:
-				int kz = Height-evt.motion.y;
-				Mouse.MouseMovementEvent(this,new Mouse.MouseMovementEventArgs(evt.motion.x,kz,evt.motion.xrel,-evt.motion.yrel));
+				int y = Height-evt.motion.y;
+				Mouse.MouseMovementEvent(this,new Mouse.MouseMovementEventArgs(evt.motion.x,y,evt.motion.xrel,-evt.motion.yrel));
 				break;
 			    case Sdl.SDL_MOUSEBUTTONDOWN:
 				Mouse.MouseButtonEvent(this,new Mouse.MouseButtonEventArgs(-1));

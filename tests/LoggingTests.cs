@@ -36,7 +36,7 @@ namespace Talnetec.Tests {
 				TextureManager.DirectoryPrefix = "data/";
 				KickStart.Background = KickStart.Spinner = TextureManager.LoadTexture("loading-bar", Configuration.LoadingImage);
 				float before = KickStart.Progress;
-				Console.WroteEventHandler bar = new Console.WroteEventHandler(KickStart.Drawthingy);
+				Console.WroteEventHandler bar = new Console.WroteEventHandler(KickStart.DrawLoadingScreen);
 				Console.GeneralWroteEvent += bar;
 				try {
 					new Console().WriteLine("loading one");

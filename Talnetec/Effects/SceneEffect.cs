@@ -17,7 +17,7 @@ namespace Talnetec.Effects
         public string rootDirectory;
 
         public string camera = "Camera01";
-        private Glue.Mesh.Scene mesh3d;
+        private Glue.Mesh.Scene scene;
 
         private System.DateTime start;
 
@@ -25,31 +25,31 @@ namespace Talnetec.Effects
 
         public SceneEffect()
         {
-            mesh3d = null;
+            scene = null;
         }
 
         public override void Init()
         {
             // This is the path SaxLoader opens, because DataDir is set to rootDirectory and Load
             // prepends it to filename.
-            string filename2 = rootDirectory + filename;
-            Console.WriteLine("xml filename " + filename2);
-            SaxLoader l = new SaxLoader();
-            l.DataDir = rootDirectory;
+            string managerName = rootDirectory + filename;
+            Console.WriteLine("xml filename " + managerName);
+            SaxLoader loader = new SaxLoader();
+            loader.DataDir = rootDirectory;
 
             // A scene already registered under the full path is reused, so effects that name the
             // same file share one parsed scene.
-            if (Glue.Manager<Glue.Mesh.Scene>.ContainsKey(filename2) == true)
+            if (Glue.Manager<Glue.Mesh.Scene>.ContainsKey(managerName) == true)
             {
-                mesh3d = Talnetec.Glue.Manager<Glue.Mesh.Scene>.Get(filename2);
+                scene = Talnetec.Glue.Manager<Glue.Mesh.Scene>.Get(managerName);
             }
             else
             {
                 start = DateTime.Now;
-                mesh3d = l.Load(filename);
-                Talnetec.Glue.Manager<Glue.Mesh.Scene>.Add(filename2, mesh3d);
-                mesh3d.DestroyInternalDataKeepDisplayList();
-                Talnetec.Glue.Manager<Glue.Mesh.Scene>.Set(filename, mesh3d);
+                scene = loader.Load(filename);
+                Talnetec.Glue.Manager<Glue.Mesh.Scene>.Add(managerName, scene);
+                scene.DestroyInternalDataKeepDisplayList();
+                Talnetec.Glue.Manager<Glue.Mesh.Scene>.Set(filename, scene);
             }
 
         }
@@ -66,8 +66,8 @@ namespace Talnetec.Effects
 
             shake.SetVar(0, timer);
 
-            mesh3d.SelectCamera(camera);
-            mesh3d.Draw(timer);
+            scene.SelectCamera(camera);
+            scene.Draw(timer);
 
             Tao.OpenGl.Gl.glDisable(Tao.OpenGl.Gl.GL_FOG);
 

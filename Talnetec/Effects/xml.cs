@@ -14,12 +14,12 @@ namespace Talnetec.Effects
 		public Glue.Parser shake = new Glue.Parser("0");
 		public string filename;
 		public string rootDirectory;
-		private Glue.Mesh.Scene mesh3d;
+		private Glue.Mesh.Scene scene;
 		private DateTime start;
 
 		public xml () 
 		{
-			this.mesh3d = null;
+			this.scene = null;
 		}
 
 		public override void Init()
@@ -32,15 +32,15 @@ namespace Talnetec.Effects
 			bool found = Glue.Manager<Glue.Mesh.Scene>.ContainsKey(manager_name);
 			if ( found )
 			{
-				mesh3d = Glue.Manager<Glue.Mesh.Scene>.Get ( manager_name );
+				scene = Glue.Manager<Glue.Mesh.Scene>.Get ( manager_name );
 				return;
 			}
 			start = DateTime.Now;
-			mesh3d = loader.Load( filename );
+			scene = loader.Load( filename );
 
-			Glue.Manager<Glue.Mesh.Scene>.Add( manager_name, mesh3d);
-			mesh3d.DestroyInternalDataKeepDisplayList();
-			Glue.Manager<Glue.Mesh.Scene>.Set( filename, mesh3d);
+			Glue.Manager<Glue.Mesh.Scene>.Add( manager_name, scene);
+			scene.DestroyInternalDataKeepDisplayList();
+			Glue.Manager<Glue.Mesh.Scene>.Set( filename, scene);
 		}
 
 		public override Object Draw()
@@ -51,8 +51,8 @@ namespace Talnetec.Effects
 			Gl.glLoadIdentity();
 
 			this.shake.SetVar(0,this.timer);
-			mesh3d.SelectCamera( camera );
-		  mesh3d.Draw( timer );
+			scene.SelectCamera( camera );
+		  scene.Draw( timer );
 			Gl.glDisable ( Gl.GL_FOG );
 			return null;
 		}

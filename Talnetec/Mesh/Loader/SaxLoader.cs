@@ -1287,13 +1287,13 @@ namespace Talnetec.Mesh.Loader
                 switch (r.Name)
                 {
                     case "texturemap":
-                        string slut = "";
+                        string slot = "";
                         string file = "";
                         while (r.MoveToNextAttribute())
                         {
                             if (r.Name == "slot")
                             {
-                                slut = r.Value;
+                                slot = r.Value;
                             }
                             else if (r.Name == "file")
                             {
@@ -1302,7 +1302,7 @@ namespace Talnetec.Mesh.Loader
                         }
 
                         Debug.Assert(file != "", "vuile homo! file = " + file);
-                        Debug.Assert(slut != "", "vuile homo! slut = " + slut);
+                        Debug.Assert(slot != "", "vuile homo! slut = " + slot);
 
                         // Texture paths are relative to DataDir, the same prefix the scene file
                         // uses.
@@ -1310,7 +1310,7 @@ namespace Talnetec.Mesh.Loader
 
                         // Only the diffuse and lightmap slots are supported; any other slot
                         // throws.
-                        switch (slut)
+                        switch (slot)
                         {
                             case "diffuse":
                                 m.Diffuse = t;
@@ -1319,7 +1319,7 @@ namespace Talnetec.Mesh.Loader
                                 m.Lightmap = t;
                                 break;
                             default:
-                                throw new Exception("matering suxors : " + slut);
+                                throw new Exception("matering suxors : " + slot);
                         }
 
                         r.Skip();
