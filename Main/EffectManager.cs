@@ -29,7 +29,7 @@ namespace Talnetec.Main
 
 		object Draw(Effect effect){
 			if(effect == null) return null;
-			effect.SetParam("timer", (float)(Core.Music.Pos - effect.Start).Ticks / (float)(effect.Stop - effect.Start).Ticks);
+			effect.SetParam("timer", (float)(Core.Music.Pos - effect.Start).Ticks / (effect.Stop - effect.Start).Ticks);
 
 			return effect.Draw();
 		}
@@ -64,14 +64,13 @@ namespace Talnetec.Main
 			}
 			frameCounter++;
 
-			TimeSpan ts = time;
-			Core.Video.Title = ts.ToString()+"  "+fps;
+			Core.Video.Title = time.ToString()+"  "+fps;
 
 			Dictionary<Texture, List<Effect>> targets = new Dictionary<Texture, List<Effect>>();
 			List<Effect> screenEffects = new List<Effect>();
 			// figure out wich effects are visable etc..
 			foreach(Effect e in Effects){
-				if(e.Visable(ts)){
+				if(e.Visable(time)){
 					if(e.RenderTarget != null){
 						if(!targets.ContainsKey(e.RenderTarget))
 							targets[e.RenderTarget] = new List<Effect>();

@@ -136,8 +136,8 @@ namespace Talnetec.Main
 			
 			console.WriteLine("loading effect :"+effect.Name);
 			
-			effect.Start = TimeSpan.FromSeconds((double)Convert.ToSingle(nodeList.Attributes.GetNamedItem("start").InnerText));
-			effect.Stop = TimeSpan.FromSeconds((double)Convert.ToSingle(nodeList.Attributes.GetNamedItem("stop").InnerText));
+			effect.Start = TimeSpan.FromSeconds(Convert.ToSingle(nodeList.Attributes.GetNamedItem("start").InnerText));
+			effect.Stop = TimeSpan.FromSeconds(Convert.ToSingle(nodeList.Attributes.GetNamedItem("stop").InnerText));
 			
 			foreach(XmlNode node in nodeList.ChildNodes){
 				console.WriteLine("doing script node : "+node.Name);

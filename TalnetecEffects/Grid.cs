@@ -70,18 +70,18 @@ namespace Talnetec.Effects
 			
 			for(i = 0; i < height; ++i)
 			{
-				this.u.SetVar(2, (float)i / (float)height);
-				this.v.SetVar(2, (float)i / (float)height);
-				this.alpha.SetVar(2, (float)i / (float)height);
+				this.u.SetVar(2, (float)i / height);
+				this.v.SetVar(2, (float)i / height);
+				this.alpha.SetVar(2, (float)i / height);
 				for(j = 0; j < width; ++j)
 				{
-					this.u.SetVar(1, (float)j / (float)width);
-					this.v.SetVar(1, (float)j / (float)width);
-					this.alpha.SetVar(1, (float)j / (float)width);
+					this.u.SetVar(1, (float)j / width);
+					this.v.SetVar(1, (float)j / width);
+					this.alpha.SetVar(1, (float)j / width);
 					
-					coord_u[i * width + j] = (float)(this.u.Calculate());
-					coord_v[i * width + j] = (float)(this.v.Calculate());
-					coord_alpha[i * width + j] = (float)(this.alpha.Calculate());
+					coord_u[i * width + j] = this.u.Calculate();
+					coord_v[i * width + j] = this.v.Calculate();
+					coord_alpha[i * width + j] = this.alpha.Calculate();
 				}
 			}
 			
@@ -92,10 +92,10 @@ namespace Talnetec.Effects
 				{
 					Gl.glColor4d(1.0f, 1.0f, 1.0f, coord_alpha[i * width + j]);
 					Gl.glTexCoord2f(coord_u[i * width + j], coord_v[i * width + j]);
-					Gl.glVertex2d((float)j, (float)i);
+					Gl.glVertex2d(j, i);
 					Gl.glColor4d(1.0f, 1.0f, 1.0f, coord_alpha[(i + 1) * width + j]);
 					Gl.glTexCoord2f(coord_u[(i + 1) * width + j], coord_v[(i + 1) * width + j]);
-					Gl.glVertex2d((float)j, (float)i + 1.0f);
+					Gl.glVertex2d(j, i + 1.0f);
 				}
 				Gl.glEnd();
 			}	

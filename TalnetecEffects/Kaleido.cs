@@ -44,12 +44,11 @@ namespace Talnetec.Effects
             Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_BLEND);
             Tao.OpenGl.Gl.glBlendFunc(Tao.OpenGl.Gl.GL_SRC_ALPHA, Tao.OpenGl.Gl.GL_ONE_MINUS_SRC_ALPHA);
 
-            float rot = Rotation.Calculate(); ;
+            float rot = Rotation.Calculate();
             Tao.OpenGl.Gl.glBegin(Tao.OpenGl.Gl.GL_TRIANGLES);
             if (alpha != null)
             {
-                float al = alpha.Calculate();
-                Tao.OpenGl.Gl.glColor4d(1, 1, 1, al);
+                Tao.OpenGl.Gl.glColor4d(1, 1, 1, alpha.Calculate());
             }
             else
                 Tao.OpenGl.Gl.glColor4d(1, 1, 1, 0.9);

@@ -25,8 +25,8 @@ namespace Talnetec.Effects {
     }
 
     public override object Draw() {
-      radius.SetVar( 0, (float)timer );
-      steps.SetVar( 0, (float)timer );
+      radius.SetVar( 0, timer );
+      steps.SetVar( 0, timer );
 
       Gl.glPushMatrix();
       Gl.glOrtho(0, 1, 0, 1, 100, -100);

@@ -110,7 +110,7 @@ namespace Talnetec.Effects {
       public float Spin, Size;
       public float Age {
         get {
-          return 1 - (float)(Death - DateTime.Now).Ticks/(float)Ttl.Ticks;
+          return 1 - (float)(Death - DateTime.Now).Ticks/Ttl.Ticks;
           
         }
       }
@@ -204,7 +204,7 @@ namespace Talnetec.Effects {
 
       shader.SetUniform ("gradient", 1);
       foreach (var pp in partlist) {
-        shader.SetUniform ("time", (float)(1 - pp.Age));
+        shader.SetUniform ("time", 1 - pp.Age);
         if (pp.Death < DateTime.Now) {
           setParticle (pp);
         }

@@ -51,7 +51,7 @@ namespace Talnetec.Effects
             Gl.glEnable(Gl.GL_BLEND);
             Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
             shader.Bind();
-            shader.SetUniform("blockyNess", (float)size.Calculate());
+            shader.SetUniform("blockyNess", size.Calculate());
             Gl.glPushMatrix();
             Gl.glLoadIdentity();
             shader.SetUniform("Texture0", 0);

@@ -31,9 +31,8 @@ namespace Talnetec.Effects
         }
         public override void Init()
         {
-            string serialId = filename;
-            System.Diagnostics.Debug.WriteLine("bin serialised filename "+serialId);
-            scene = Manager<Scene>.ContainsKey(serialId) ? Manager<Scene>.Get(serialId) : null;
+            System.Diagnostics.Debug.WriteLine("bin serialised filename "+filename);
+            scene = Manager<Scene>.ContainsKey(filename) ? Manager<Scene>.Get(filename) : null;
         
             if (scene == null)
             {
@@ -58,7 +57,7 @@ namespace Talnetec.Effects
                     fs.Close();
                 }
             
-                Manager<Scene>.Add(serialId, scene);
+                Manager<Scene>.Add(filename, scene);
             }
             start = DateTime.Now;
         }

@@ -60,15 +60,15 @@ namespace Talnetec.Effects {
 		}
 
 		public override object Draw() {
-			x.SetVar( 0, (float)timer );
-			y.SetVar( 0, (float)timer );
-			z.SetVar( 0, (float)timer );
+			x.SetVar( 0, timer );
+			y.SetVar( 0, timer );
+			z.SetVar( 0, timer );
 
 			shader.Bind();
 
-			shader.SetUniform( "x", (float)x.Calculate() );
-			shader.SetUniform( "y", (float)y.Calculate() );
-			shader.SetUniform( "z", (float)z.Calculate() );
+			shader.SetUniform( "x", x.Calculate() );
+			shader.SetUniform( "y", y.Calculate() );
+			shader.SetUniform( "z", z.Calculate() );
 			shader.SetUniform( "environmentMap", 0 );
 			shader.SetUniform( "baseMap", 1 );
 

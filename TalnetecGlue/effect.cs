@@ -54,8 +54,7 @@ namespace Talnetec.Glue {
             if (fi == null) {
                 throw new Exception("" + myType + " does not have the parameter: \"" + key + "\"");
             }
-            T retval = (T)fi.GetValue((object)this);
-            return retval;
+            return (T)fi.GetValue(this);
         }
 
         public void SetParam<T>(string key, T value) {
@@ -64,14 +63,13 @@ namespace Talnetec.Glue {
             if (fi == null) {
                 throw new Exception("" + myType + " does not have the parameter: \"" + key + "\"");
             }
-            fi.SetValue((object)this, value);
+            fi.SetValue(this, value);
         }
 
         public void SyncParameters() {
         }
         public override string ToString() {
-            string retval = "effect[" + Name + "] ";
-            return retval;
+            return "effect[" + Name + "] ";
         }
 
         public void LoadParameter(XmlNode node) {

@@ -159,7 +159,7 @@ namespace Talnetec.Video {
 
 		
 		protected void updateTimes() {
-			float curtime = ((float)(lastTime.ElapsedTicks)/(float)Stopwatch.Frequency*1000);
+			float curtime = ((float)lastTime.ElapsedTicks/Stopwatch.Frequency*1000);
 			updateTime += curtime; 
 
 			if (curtime != 0)
@@ -210,8 +210,7 @@ namespace Talnetec.Video {
 			Gl.glBegin(Gl.GL_LINE_STRIP);
 			Gl.glColor3d(0.3,0.3,1);
 			foreach (float time in times) {
-				double t = (double)time;
-				double dis = (10 * (t / maxTime));
+				double dis = (10 * (time / maxTime));
 				Gl.glVertex3d(x,dis,0);
 				x += timeToXPosition;
 			}

@@ -39,7 +39,7 @@ namespace Talnetec.Effects
 
             // A scene already registered under the full path is reused, so effects that name the
             // same file share one parsed scene.
-            if (Glue.Manager<Glue.Mesh.Scene>.ContainsKey(managerName) == true)
+            if (Glue.Manager<Glue.Mesh.Scene>.ContainsKey(managerName))
             {
                 scene = Talnetec.Glue.Manager<Glue.Mesh.Scene>.Get(managerName);
             }

@@ -29,8 +29,7 @@ namespace Talnetec.Effects
 			Loader_xml loader = new Loader_xml ();
 			loader.DataDir = rootDirectory;
 
-			bool found = Glue.Manager<Glue.Mesh.Scene>.ContainsKey(manager_name);
-			if ( found )
+			if ( Glue.Manager<Glue.Mesh.Scene>.ContainsKey(manager_name) )
 			{
 				scene = Glue.Manager<Glue.Mesh.Scene>.Get ( manager_name );
 				return;

@@ -251,8 +251,7 @@ namespace Talnetec.Mesh.Loader
 			{
 			Talnetec.Glue.Mesh.Mesh mesh = new Talnetec.Glue.Mesh.Mesh( scene.Materials );
 			console.WriteLine( "attempting to load :" + childNode.Attributes["name"].Value);
-			Matrix localAxis = loadMatrix ( childNode.SelectSingleNode("./Matrix") ) * AxisConvertMatrix;
-			mesh.LocalAxis = localAxis;
+			mesh.LocalAxis = loadMatrix ( childNode.SelectSingleNode("./Matrix") ) * AxisConvertMatrix;
 
 			foreach ( XmlNode vertexNode in childNode.SelectNodes ( "./Vertices/Vertex" ) )
 			{

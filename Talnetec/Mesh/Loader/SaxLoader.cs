@@ -261,8 +261,7 @@ namespace Talnetec.Mesh.Loader
                     case "Matrix":
                         // The exported matrix is right-multiplied by the axis conversion before it
                         // becomes the mesh's local axis.
-                        Matrix transform = loadMatrix(r.ReadSubtree()) * AxisConvertMatrix;
-                        mesh.LocalAxis = transform;
+                        mesh.LocalAxis = loadMatrix(r.ReadSubtree()) * AxisConvertMatrix;
                         r.Skip();
                         break;
                     case "Position":
@@ -607,8 +606,7 @@ namespace Talnetec.Mesh.Loader
         /// </summary>
         void loadPositionAnim(XmlReader r, Keyframer k, Keyframer.ChannelType target)
         {
-            Matrix idmatrix = new Matrix();
-            this.loadPositionAnim(r, k, target, idmatrix);
+            this.loadPositionAnim(r, k, target, new Matrix());
         }
 
         /// <summary>
