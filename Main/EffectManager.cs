@@ -92,7 +92,7 @@ namespace Talnetec.Main
 				Tao.OpenGl.Gl.glViewport(0, 0, target.Width, target.Height);
 				Tao.OpenGl.Gl.glClear(Tao.OpenGl.Gl.GL_COLOR_BUFFER_BIT | Tao.OpenGl.Gl.GL_DEPTH_BUFFER_BIT);
 				foreach(Effect e in targets[target]){
-					Tao.OpenGl.Gl.glPushAttrib(-1);
+					Tao.OpenGl.Gl.glPushAttrib(Tao.OpenGl.Gl.GL_ALL_ATTRIB_BITS);
 					Draw(e);
 					Tao.OpenGl.Gl.glPopAttrib();
 				}
@@ -106,7 +106,7 @@ namespace Talnetec.Main
 			Tao.OpenGl.Gl.glViewport(0, 0, Core.Video.Width, Core.Video.Height);
 			Tao.OpenGl.Gl.glClear(Tao.OpenGl.Gl.GL_COLOR_BUFFER_BIT | Tao.OpenGl.Gl.GL_DEPTH_BUFFER_BIT);
 			foreach(Effect e in screenEffects){
-				Tao.OpenGl.Gl.glPushAttrib(-1);
+				Tao.OpenGl.Gl.glPushAttrib(Tao.OpenGl.Gl.GL_ALL_ATTRIB_BITS);
 				Draw(e);
 				Tao.OpenGl.Gl.glPopAttrib();
 			}

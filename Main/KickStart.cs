@@ -31,7 +31,7 @@ namespace Talnetec.Main
 				lastDrawn = DateTime.Now;
 				Shader.UnBind();
 
-				Gl.glPushAttrib(-1);
+				Gl.glPushAttrib(Gl.GL_ALL_ATTRIB_BITS);
 				Gl.glPushMatrix();
 				Gl.glOrtho( 0, 1, 0, 1, 0, 1 );
 

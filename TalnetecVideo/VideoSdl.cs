@@ -20,7 +20,7 @@ namespace Talnetec.Video {
 				flags |= Sdl.SDL_FULLSCREEN;
 			}
 			Sdl.SDL_SetVideoMode(Width,Height,0,flags);
-			Sdl.SDL_ShowCursor(0);
+			Sdl.SDL_ShowCursor(Sdl.SDL_DISABLE);
 			base.Init();
 		}
 
@@ -34,7 +34,7 @@ namespace Talnetec.Video {
 			}
 			Sdl.SDL_GL_SetAttribute(Sdl.SDL_GL_ALPHA_SIZE, 8);
 			Sdl.SDL_SetVideoMode(Width,Height,0,flags);
-			Sdl.SDL_ShowCursor(0);
+			Sdl.SDL_ShowCursor(Sdl.SDL_DISABLE);
 			base.Resize();
 		}
 
@@ -54,7 +54,7 @@ namespace Talnetec.Video {
 				Resize(evt.resize.w,evt.resize.h);
 				break;
 			    case Sdl.SDL_KEYDOWN:
-				if (evt.key.keysym.sym==27) {Quit=true;}
+				if (evt.key.keysym.sym==Sdl.SDLK_ESCAPE) {Quit=true;}
 				KeyBoard.KeyPressed((char)evt.key.keysym.sym);
 				break;
 			    case Sdl.SDL_MOUSEMOTION:

@@ -29,7 +29,7 @@ namespace Talnetec.Video {
 		}
 		private void onkeydown(object obj, KeyEventArgs args) {
 			int kv = args.KeyValue;
-			if (!args.Shift && 65 <= args.KeyValue && args.KeyValue <= 90)
+			if (!args.Shift && (int)Keys.A <= args.KeyValue && args.KeyValue <= (int)Keys.Z)
 				kv+=32;
 			if (args.KeyCode==Keys.Escape) {
 				Quit=true;
